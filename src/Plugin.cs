@@ -39,6 +39,7 @@ namespace BlueprintSort
     {
         static Button sortButton;
         static Text sortLabel;
+        static ManualLogSource Log => Plugin.Log;
 
         // Replace the two directory listings in SetCurrentDirectory with
         // sorted versions, so entries are already in order when the browser
